@@ -65,8 +65,8 @@ namespace VAR
         private static Bitmap ReadZipEntryAndResizeAsBitmap(ZipArchiveEntry entry, UInt32 width)
         {
             using (var stream = entry.Open())
+            using (var image = Image.FromStream(stream))
             {
-                var image = Image.FromStream(stream);
                 // Fit the longer side to the requested size keeping the aspect ratio, e.g. 800x400
                 // at width 256 gives ratio 0.32 and a 256x128 result.
                 var ratio = Math.Min((float)width / image.Width, (float)width / image.Height);
