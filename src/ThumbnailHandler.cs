@@ -12,7 +12,7 @@ using GlobExpressions;
 namespace VAR
 {
     [ComVisible(true)]
-    [COMServerAssociation(SharpShell.Attributes.AssociationType.FileExtension, ".var")]
+    [COMServerAssociation(AssociationType.FileExtension, ".var")]
     [DisplayName("VAR Preview Handler")]
     [Obsolete]
     public class ThumbnailHandler : SharpThumbnailHandler
