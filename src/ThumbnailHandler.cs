@@ -71,9 +71,7 @@ namespace VAR
                 // null.
                 var newWidth = (int)(image.Width * ratio);
                 var newHeight = (int)(image.Height * ratio);
-                var newImage = ResizeImage(image, newWidth, newHeight);
-
-                return newImage;
+                return ResizeImage(image, newWidth, newHeight);
             }
         }
 
