@@ -90,8 +90,8 @@ namespace VAR
                             // The image must sit beside the matched file with the same base name,
                             // e.g. "Saves/scene/a/b.json" looks for "Saves/scene/a/b.jpg", then
                             // .jpeg, .png, .tif.
-                            var combinePath = Path.ChangeExtension(entry.FullName, extensionName);
-                            var imageEntry = zipArchive.GetEntry(combinePath);
+                            var imagePath = Path.ChangeExtension(entry.FullName, extensionName);
+                            var imageEntry = zipArchive.GetEntry(imagePath);
                             if (imageEntry != null)
                             {
                                 // show which file is used for previewing
